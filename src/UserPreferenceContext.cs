@@ -42,7 +42,7 @@ namespace Brirelia.BuildingBlocks.UserPreferences.Store
             // Each user has at most one entry per key, so saving a duplicate pair fails. The index
             // is non-clustered because SQL Server allows one clustered index, which the primary
             // key takes by default.
-            builder.HasIndex(x => new { x.Key, x.UserId }).IsUnique().ForSqlServerIsClustered(false);
+            builder.HasIndex(x => new { x.Key, x.UserId }).IsUnique().IsClustered(false);
         }
     }
 }
