@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using Brirelia.BuildingBlocks.UserPreferences.Store;
 using Brirelia.BuildingBlocks.UserPreferences.Store.Migrations;
-using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using Microsoft.EntityFrameworkCore.Migrations.Operations;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -28,7 +25,9 @@ namespace Brirelia.BuildingBlocks.UserPreferences.Store.Tests
         [Fact]
         public void ConfiguredSchemaIsStampedOnEveryInitialCreateOperation()
         {
-            var assembly = MigrationsAssembly();
+            using var store = new Store();
+            var assembly = store.Services.CreateScope().ServiceProvider.GetRequiredService<UserPreferenceContext>()
+                .GetService<IMigrationsAssembly>();
             var migration = assembly.CreateMigration(typeof(InitialCreate).GetTypeInfo(), "Microsoft.EntityFrameworkCore.SqlServer");
 
             var operations = migration.UpOperations.Concat(migration.DownOperations).ToList();
@@ -37,13 +36,24 @@ namespace Brirelia.BuildingBlocks.UserPreferences.Store.Tests
             Assert.Throws<ArgumentNullException>(() => assembly.CreateMigration(typeof(InitialCreate).GetTypeInfo(), null));
         }
 
-        private static IMigrationsAssembly MigrationsAssembly()
+        [Fact]
+        public void ApplyMigrationCreatesTheTablesInTheConfiguredSchemaOnce()
         {
-            var services = new ServiceCollection()
-                .AddUserPreferenceStore(_ => new UserReferenceUser("user-1"), _ => new SqlConnection(), new DbContextSchema("prefs"))
-                .BuildServiceProvider();
-            return services.CreateScope().ServiceProvider.GetRequiredService<UserPreferenceContext>()
-                .GetService<IMigrationsAssembly>();
+            using var store = new Store().Migrated();
+            store.Migrated();
+
+            Assert.Equal(1L, store.Scalar("SELECT COUNT(*) FROM [prefs].[_EFMigrationHistory];"));
+            Assert.NotEqual(DBNull.Value, store.Scalar("SELECT OBJECT_ID(N'[prefs].[user_preference]');"));
+            Assert.Equal(DBNull.Value, store.Scalar("SELECT OBJECT_ID(N'[user_preference]');"));
+        }
+
+        [Fact]
+        public void ApplyMigrationWithoutSchemaCreatesTheTablesInTheDefaultSchema()
+        {
+            using var store = new Store(schema: null).Migrated();
+
+            Assert.NotEqual(DBNull.Value, store.Scalar("SELECT OBJECT_ID(N'[user_preference]');"));
+            Assert.NotEqual(DBNull.Value, store.Scalar("SELECT OBJECT_ID(N'[_EFMigrationHistory]');"));
         }
     }
 }
