@@ -26,8 +26,8 @@ namespace Brirelia.BuildingBlocks.UserPreferences.Store.Tests
         public void ConfiguredSchemaIsStampedOnEveryInitialCreateOperation()
         {
             using var store = new Store();
-            var assembly = store.Services.CreateScope().ServiceProvider.GetRequiredService<UserPreferenceContext>()
-                .GetService<IMigrationsAssembly>();
+            using var scope = store.Services.CreateScope();
+            var assembly = scope.ServiceProvider.GetRequiredService<UserPreferenceContext>().GetService<IMigrationsAssembly>();
             var migration = assembly.CreateMigration(typeof(InitialCreate).GetTypeInfo(), "Microsoft.EntityFrameworkCore.SqlServer");
 
             var operations = migration.UpOperations.Concat(migration.DownOperations).ToList();

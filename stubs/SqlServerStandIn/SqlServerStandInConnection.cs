@@ -50,10 +50,10 @@ namespace SqlServerStandIn
             foreach (var file in Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(_path)), prefix + "*"))
             {
                 // Skips the main file, which the pattern matches too, and SQLite's journals.
-                var schema = Path.GetFileName(file).Substring(prefix.Length - 1).TrimStart('.');
-                if (schema.Length > 0 && !schema.Contains('-'))
+                var name = Path.GetFileName(file);
+                if (name.Length > prefix.Length && !name.Substring(prefix.Length).Contains('-'))
                 {
-                    Attach(schema);
+                    Attach(name.Substring(prefix.Length));
                 }
             }
         }
