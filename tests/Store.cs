@@ -8,8 +8,9 @@ namespace Brirelia.BuildingBlocks.UserPreferences.Store.Tests
 {
     /// <summary>
     /// The store registered as a caller registers it, over the SQL Server stand-in on a database
-    /// file of its own. EF keeps the first model it builds for the context, so every test uses the
-    /// schema "prefs" or none.
+    /// file of its own. EF keeps the first model it builds for the context, so every context that
+    /// a test resolves carries the schema "prefs"; a store without one only runs the migrator,
+    /// which does not build that model.
     /// </summary>
     internal sealed class Store : IDisposable
     {
