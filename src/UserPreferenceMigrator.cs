@@ -35,7 +35,7 @@ namespace Brirelia.BuildingBlocks.UserPreferences.Store
             .ReplaceService<IMigrationsAssembly, DbSchemaAwareMigrationAssembly>();
             // The schema is passed explicitly because this context is built by hand, not resolved
             // from DI.
-            var context = new UserPreferenceContext(optionsBuilder.Options, new DbContextSchema(_schema.Name));
+            using var context = new UserPreferenceContext(optionsBuilder.Options, new DbContextSchema(_schema.Name));
             // Applies only migrations not yet recorded in the history table named above.
             context.Database.Migrate();
         }
