@@ -21,6 +21,10 @@ namespace SqlServerStandIn
             _path = path;
             // Not pooled, so that every open starts without attachments.
             Inner = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = path, Pooling = false }.ToString());
+            // Ids are stored as text, as Microsoft.Data.Sqlite binds Guid parameters; version 7 ids
+            // are time-ordered, as SQL Server's sequential ones are. Registered once, the function
+            // holds for every open.
+            Inner.CreateFunction("newsequentialid", () => Guid.CreateVersion7());
         }
 
         internal SqliteConnection Inner { get; }
@@ -43,9 +47,6 @@ namespace SqlServerStandIn
         public override void Open()
         {
             Inner.Open();
-            // Ids are stored as text, as Microsoft.Data.Sqlite binds Guid parameters; version 7 ids
-            // are time-ordered, as SQL Server's sequential ones are.
-            Inner.CreateFunction("newsequentialid", () => Guid.CreateVersion7());
             var prefix = Path.GetFileName(_path) + ".";
             foreach (var file in Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(_path)), prefix + "*"))
             {
