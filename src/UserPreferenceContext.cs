@@ -33,7 +33,7 @@ namespace Brirelia.BuildingBlocks.UserPreferences.Store
         {
             builder.ToTable("user_preference");
             builder.HasKey(x => x.Id);
-            builder.Property(x => x.Id).HasDefaultValueSql("newsequentialid()").IsRequired();;
+            builder.Property(x => x.Id).HasDefaultValueSql("newsequentialid()").IsRequired();
             builder.Property(x => x.Key).HasMaxLength(255).IsRequired();
             builder.Property(x => x.UserId).HasMaxLength(255).IsRequired();
             builder.Property(x => x.Data).IsRequired();

@@ -52,7 +52,7 @@ namespace Brirelia.BuildingBlocks.UserPreferences.Store.Helpers
                 // exactly as the migration declared them.
                 if (_context is UserPreferenceContext baseDbContext)
                 {
-                    var migration = (Migration)Activator.CreateInstance(migrationClass.AsType())!;
+                    var migration = (Migration)Activator.CreateInstance(migrationClass.AsType());
                     // Set before the operation lists are first read, because the builders behind
                     // Up and Down receive the active provider.
                     migration.ActiveProvider = activeProvider;
