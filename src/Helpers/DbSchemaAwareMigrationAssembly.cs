@@ -50,16 +50,16 @@ namespace Brirelia.BuildingBlocks.UserPreferences.Store.Helpers
             {
                 // Any other context type gets the base class's migration, with schemas left
                 // exactly as the migration declared them.
-                if (_context is UserPreferenceContext baseDbContext)
+                if (_context is UserPreferenceContext userPreferenceContext)
                 {
                     var migration = (Migration)Activator.CreateInstance(migrationClass.AsType());
                     // Set before the operation lists are first read, because the builders behind
                     // Up and Down receive the active provider.
                     migration.ActiveProvider = activeProvider;
-                    SetupSchema(migration.UpOperations, baseDbContext.Schema);
+                    SetupSchema(migration.UpOperations, userPreferenceContext.Schema);
                     // Down is rewritten too, so rolling back targets the same schema that Up
                     // created objects in.
-                    SetupSchema(migration.DownOperations, baseDbContext.Schema);
+                    SetupSchema(migration.DownOperations, userPreferenceContext.Schema);
 
                     return migration;
                 }
